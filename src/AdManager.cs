@@ -36,6 +36,7 @@ public class AdManager : MonoBehaviour
         if (Advertisement.isReady(zone))
         {
             Advertisement.Show(zone, options);
+            StartCoroutine(WaitForAd());
         }
         else
         {

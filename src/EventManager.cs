@@ -64,7 +64,7 @@ public class EventManager : MonoBehaviour
         GV.CurrentEpisode = episode;
         GV.ButtonsEnable = true;
 
-        OnParticleSystem("clear");
+        OnParticleSystem("_clear");
 
         GameObject AllEpisodes = GameObject.Find("Games").gameObject;
         // Every level is hidden first, so only the chosen one stays active.
