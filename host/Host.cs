@@ -180,7 +180,8 @@ public class Game
         bool idle = !GV.GamesStarts;
         Image nextImage = GameObject.Find("NextButton").GetComponent<Image>();
         int frames = 1;
-        switch (words.FirstOrDefault() + "/" + n.Length)
+        string action = words.FirstOrDefault() + "/" + n.Length;
+        switch (n.Any(float.IsNaN) && action != "hit/1" && action != "ad/1" ? "" : action)
         {
             case "menu/0":
                 if (idle) menu.GoToMenu();
@@ -194,7 +195,6 @@ public class Game
                 break;
             case "touch/2":
             case "touch/4":
-                if (n.Any(float.IsNaN)) goto default;
                 Input.touches = Enumerable.Range(0, n.Length / 2).Select(i => new Touch { position = new Vector2(n[2 * i], n[2 * i + 1]) }).ToArray();
                 break;
             case "lift/0":
@@ -238,7 +238,7 @@ public class Game
                 if (idle) Events.Share();
                 break;
             case "wait/1":
-                if (float.IsNaN(n[0]) || n[0] < 0) goto default;
+                if (n[0] < 0) goto default;
                 frames = (int)Math.Round(n[0] / Engine.Step);
                 break;
             default:
