@@ -18,6 +18,7 @@ public class Game
     private readonly Menu menu;
     private readonly AdManager ads;
     private readonly Text resultText, infoLives, statisticsLives;
+    private readonly Image nextImage;
     private readonly Text[] timers = new Text[45];
 
     public static void Main()
@@ -110,7 +111,7 @@ public class Game
             Make(image, images).AddComponent<Image>();
         }
         GameObject next = Make("NextButton", infoCanvas);
-        next.AddComponent<Image>();
+        nextImage = next.AddComponent<Image>();
         next.AddComponent<Button>();
         infoLives = Lives(infoCanvas);
 
@@ -178,7 +179,6 @@ public class Game
         float[] n = words.Skip(1).Select(w => float.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : float.NaN).ToArray();
         string showing = Showing();
         bool idle = !GV.GamesStarts;
-        Image nextImage = GameObject.Find("NextButton").GetComponent<Image>();
         int frames = 1;
         string action = words.FirstOrDefault() + "/" + n.Length;
         switch (n.Any(float.IsNaN) && action != "hit/1" && action != "ad/1" ? "" : action)
@@ -264,8 +264,7 @@ public class Game
         }
         if (showing == "result")
         {
-            Image next = GameObject.Find("NextButton").GetComponent<Image>();
-            line += " | " + resultText.text + " | next " + (!next.enabled ? "hidden" : next.GetComponent<Button>().interactable ? "open" : "locked");
+            line += " | " + resultText.text + " | next " + (!nextImage.enabled ? "hidden" : nextImage.GetComponent<Button>().interactable ? "open" : "locked");
         }
         line += " | lives " + (showing == "statistics" ? statisticsLives : infoLives).text;
         if (showing == "menu")
