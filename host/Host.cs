@@ -20,6 +20,7 @@ public class Game
     private readonly Text resultText, infoLives, statisticsLives;
     private readonly Image nextImage;
     private readonly Text[] timers = new Text[45];
+    private static readonly string[] Covers = { "CoverLevels_16-30", "CoverLevels_31-45" };
 
     public static void Main()
     {
@@ -89,7 +90,7 @@ public class Game
                 Make(image, button).AddComponent<Image>();
             }
         }
-        foreach (string cover in new[] { "CoverLevels_16-30", "CoverLevels_31-45" })
+        foreach (string cover in Covers)
         {
             GameObject made = Make(cover, menuCanvas);
             made.AddComponent<Image>();
@@ -164,7 +165,7 @@ public class Game
     private bool Open(float level)
     {
         int i = (int)level;
-        string cover = i <= 15 ? null : i <= 30 ? "CoverLevels_16-30" : "CoverLevels_31-45";
+        string cover = i <= 15 ? null : Covers[i <= 30 ? 0 : 1];
         return i == level && i >= 1 && i <= 45 && GameObject.Find("GamesButtons").transform.GetChild(i - 1).GetComponent<Button>().interactable
             && (cover == null || !GameObject.Find(cover).GetComponent<Image>().enabled);
     }
@@ -272,7 +273,7 @@ public class Game
             Transform buttons = GameObject.Find("GamesButtons").transform;
             line += " | open" + string.Concat(Enumerable.Range(0, 45).Where(i => buttons.GetChild(i).GetComponent<Button>().interactable)
                 .Select(i => " " + (i + 1) + ":" + Enumerable.Range(2, 3).Count(j => buttons.GetChild(i).GetChild(j).GetComponent<Image>().enabled)));
-            foreach (string cover in new[] { "CoverLevels_16-30", "CoverLevels_31-45" })
+            foreach (string cover in Covers)
             {
                 Transform made = GameObject.Find(cover).transform;
                 line += made.GetComponent<Image>().enabled ? " | cover " + made.GetChild(2).GetComponent<Text>().text : "";
