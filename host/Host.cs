@@ -203,7 +203,7 @@ public class Game
                 break;
             case "hit/1":
                 GameObject hit = GameObject.Find(words[1]);
-                if (hit != null && Finger.GetComponent<CircleCollider2D>().enabled)
+                if (hit != null && (Finger.GetComponent<CircleCollider2D>().enabled || Finger.transform.GetChild(0).GetComponent<BoxCollider2D>().enabled))
                 {
                     Finger.SendMessage("OnCollisionEnter2D", new Collision2D { gameObject = hit });
                 }

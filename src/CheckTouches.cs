@@ -80,7 +80,8 @@ public class CheckTouches : MonoBehaviour
             // stretched from the origin.
             if (((v1.x != 0) || (v1.y != 0)))
             {
-                transform.GetChild(0).gameObject.GetComponent<BoxCollider2D>().enabled = true;
+                // The box stays off with the circle while wait() lets a pushed body get clear.
+                transform.GetChild(0).gameObject.GetComponent<BoxCollider2D>().enabled = gameObject.GetComponent<CircleCollider2D>().enabled;
                 transform.GetChild(0).gameObject.GetComponent<BoxCollider2D>().size = new Vector2(length, 1);
                 // An offset of minus half the length puts the box behind the touch, covering the
                 // path back to the previous position. The rotation lines it up with the move.
