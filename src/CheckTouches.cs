@@ -16,7 +16,7 @@ public class CheckTouches : MonoBehaviour
     public float ForceMultiplier = 1;
 
     private Vector3 CurrentWorldPos = new Vector3(0, 0, 0);
-    private Vector3 PreviewsWorldPos = new Vector3(0, 0, 0);
+    private Vector3 PreviousWorldPos = new Vector3(0, 0, 0);
 
     void OnEnable()
     {
@@ -59,12 +59,12 @@ public class CheckTouches : MonoBehaviour
 
         if ((Input.touchCount == 1) && (GV.GamesStarts == true))
         {
-            PreviewsWorldPos = CurrentWorldPos;
+            PreviousWorldPos = CurrentWorldPos;
             CurrentWorldPos = Camera.main.ScreenToWorldPoint(Input.GetTouch(0).position);
             transform.position = new Vector3(CurrentWorldPos.x, CurrentWorldPos.y, 0);
 
 
-            Vector2 v1 = new Vector2(PreviewsWorldPos.x, PreviewsWorldPos.y);
+            Vector2 v1 = new Vector2(PreviousWorldPos.x, PreviousWorldPos.y);
             Vector2 v2 = new Vector2(CurrentWorldPos.x, CurrentWorldPos.y);
             // Dividing by the x scale gives the length in the child's local units. For example, a
             // move of 2 units at scale 0.5 gives 4.
@@ -98,7 +98,7 @@ public class CheckTouches : MonoBehaviour
         if (GV.GamesStarts == false)
         {
             CurrentWorldPos = new Vector3(0, 0, 0);
-            PreviewsWorldPos = new Vector3(0, 0, 0);
+            PreviousWorldPos = new Vector3(0, 0, 0);
             transform.GetChild(0).gameObject.GetComponent<BoxCollider2D>().size = new Vector2(1, 1);
             transform.GetChild(0).gameObject.GetComponent<BoxCollider2D>().offset = new Vector2(0, 0);
             transform.GetChild(0).gameObject.transform.eulerAngles = new Vector3(0, 0, 0);
