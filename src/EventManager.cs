@@ -578,10 +578,10 @@ public class EventManager : MonoBehaviour
     /// </summary>
     public  void StopRecording(float time)
     {
-        StartCoroutine(WaitAndPrint(time));
+        StartCoroutine(WaitAndStopRecording(time));
     }
 
-    private IEnumerator WaitAndPrint(float waitTime)
+    private IEnumerator WaitAndStopRecording(float waitTime)
     {
         yield return new WaitForSeconds(waitTime);
         Everyplay.StopRecording();
