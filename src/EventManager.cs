@@ -95,31 +95,31 @@ public class EventManager : MonoBehaviour
 
         GameObject.Find("MenuCanvas").gameObject.GetComponent<Canvas>().enabled = true;
 
-        GameObject AllEpisodes = GameObject.Find("GamesButtons").gameObject;
+        GameObject EpisodeButtons = GameObject.Find("GamesButtons").gameObject;
 
         Settings.SetActive(false);
         Statistics.SetActive(false);
 
-        for (int i = 0; i < AllEpisodes.transform.childCount; i++)
+        for (int i = 0; i < EpisodeButtons.transform.childCount; i++)
         {
-            AllEpisodes.transform.GetChild(i).gameObject.GetComponent<Button>().interactable = false;
-            AllEpisodes.transform.GetChild(i).FindChild("Lock").gameObject.GetComponent<Image>().enabled = true;
+            EpisodeButtons.transform.GetChild(i).gameObject.GetComponent<Button>().interactable = false;
+            EpisodeButtons.transform.GetChild(i).FindChild("Lock").gameObject.GetComponent<Image>().enabled = true;
 
             // Children 2, 3 and 4 of each button are its three star images.
             for (int j = 0; j < 3; j++)
             {
-                AllEpisodes.transform.GetChild(i).gameObject.transform.GetChild(j + 2).GetComponent<Image>().enabled = false;
+                EpisodeButtons.transform.GetChild(i).gameObject.transform.GetChild(j + 2).GetComponent<Image>().enabled = false;
             }
         }
 
         for (int i = 0; i < LastEpisodeCheck(GV.Episode); i++)
         {
-            AllEpisodes.transform.GetChild(i).gameObject.GetComponent<Button>().interactable = true;
-            AllEpisodes.transform.GetChild(i).FindChild("Lock").gameObject.GetComponent<Image>().enabled = false;
+            EpisodeButtons.transform.GetChild(i).gameObject.GetComponent<Button>().interactable = true;
+            EpisodeButtons.transform.GetChild(i).FindChild("Lock").gameObject.GetComponent<Image>().enabled = false;
 
             for (int j = 0; j < GV.Stars[i]; j++)
             {
-                AllEpisodes.transform.GetChild(i).gameObject.transform.GetChild(j + 2).GetComponent<Image>().enabled = true;
+                EpisodeButtons.transform.GetChild(i).gameObject.transform.GetChild(j + 2).GetComponent<Image>().enabled = true;
             }
         }
 
@@ -282,12 +282,12 @@ public class EventManager : MonoBehaviour
                 Sounds.transform.GetChild(2).GetComponent<AudioSource>().Play();
             }
 
-            Transform texts = GameObject.Find("InfoPanelImages").gameObject.transform;
-            for (int i = 0; i < texts.childCount; i++)
+            Transform images = GameObject.Find("InfoPanelImages").gameObject.transform;
+            for (int i = 0; i < images.childCount; i++)
             {
-                texts.GetChild(i).gameObject.SetActive(false);
+                images.GetChild(i).gameObject.SetActive(false);
             }
-            texts.GetChild(0).gameObject.SetActive(true);
+            images.GetChild(0).gameObject.SetActive(true);
 
             GameObject.Find("ResultText").gameObject.GetComponent<Text>().text = "Congratulations!";
             GV.GamesStarts = false;
@@ -380,38 +380,38 @@ public class EventManager : MonoBehaviour
 
             stars = 0;
              
-            Transform texts = GameObject.Find("InfoPanelImages").gameObject.transform;
-            for (int i = 0; i < texts.childCount; i++)
+            Transform images = GameObject.Find("InfoPanelImages").gameObject.transform;
+            for (int i = 0; i < images.childCount; i++)
             {
-                texts.GetChild(i).gameObject.SetActive(false);
+                images.GetChild(i).gameObject.SetActive(false);
             }
             switch (LooseCase)
             {
                 case 1:
                     {
                         Debug.Log("Loose by hit");
-                        texts.GetChild(1).gameObject.SetActive(true);
+                        images.GetChild(1).gameObject.SetActive(true);
                         GameObject.Find("ResultText").gameObject.GetComponent<Text>().text = "Wall Touch!";
                         Sounds.transform.GetChild(0).GetComponent<AudioSource>().Play();
                     }
                     break;
                 case 2:
                     {
-                        texts.GetChild(2).gameObject.SetActive(true);
+                        images.GetChild(2).gameObject.SetActive(true);
                         GameObject.Find("ResultText").gameObject.GetComponent<Text>().text = "Time Up!";
                         Sounds.transform.GetChild(1).GetComponent<AudioSource>().Play();
                     }
                     break;
                 case 3: 
                     {
-                        texts.GetChild(3).gameObject.SetActive(true);
+                        images.GetChild(3).gameObject.SetActive(true);
                         GameObject.Find("ResultText").gameObject.GetComponent<Text>().text = "Multitouch!";
                         Sounds.transform.GetChild(0).GetComponent<AudioSource>().Play();
                     }
                     break;
                 case 4:
                     {
-                        texts.GetChild(4).gameObject.SetActive(true);
+                        images.GetChild(4).gameObject.SetActive(true);
                         GameObject.Find("ResultText").gameObject.GetComponent<Text>().text = "No Touch!";
                         Sounds.transform.GetChild(0).GetComponent<AudioSource>().Play();
                     }
