@@ -28,28 +28,26 @@ public class CheckTouches : MonoBehaviour
         EventManager.OnParticleSystem -= particleSystems;
     }
 
-    void particleSystems(string test)
+    void particleSystems(string command)
     {
         // Only "_start", "_end" and "_clear" do anything. Any other string is ignored.
-        if (test == "_start" )
+        if (command == "_start" )
         {
             gameObject.GetComponent<ParticleSystem>().enableEmission = true;
             (gameObject.GetComponent("Halo") as Behaviour).enabled = true;
         }
         else
-        if (test == "_end")
+        if (command == "_end")
         {
             gameObject.GetComponent<ParticleSystem>().enableEmission = false;
             (gameObject.GetComponent("Halo") as Behaviour).enabled = false;
         }
         else
-        if (test == "_clear")
+        if (command == "_clear")
         {
             gameObject.GetComponent<ParticleSystem>().Clear();
             (gameObject.GetComponent("Halo") as Behaviour).enabled = false;
         }
-        else  { } 
-
     }
 
     void FixedUpdate()
