@@ -109,7 +109,7 @@ public class AdManager : MonoBehaviour
                 Advertisement.Initialize(gameID, true);
             }
 
-            yield return new WaitForSeconds(1.0f * 10);
+            yield return new WaitForSeconds(10f);
         }
     }
 }
