@@ -16,7 +16,7 @@ public class EventManager : MonoBehaviour
     public static event EventAction OnParticleSystem;
     public static event Action OnLooseLivesRefresh;
 
-    //refernces to other Game Objects
+    //references to other Game Objects
     public GameObject Statistics;
     public GameObject Settings;
 
@@ -469,17 +469,17 @@ public class EventManager : MonoBehaviour
     /// </summary>
     string HoldOneDecimal(float time)
     {
-        string time1 = "";
+        string whole = "";
         if (time >= 10f)
         {
-            time1 += Mathf.FloorToInt(time);
+            whole += Mathf.FloorToInt(time);
         }
         else
         {
-            time1 += "0" + Mathf.FloorToInt(time);
+            whole += "0" + Mathf.FloorToInt(time);
         }
-        string time2 = "" + Mathf.FloorToInt((time - Mathf.FloorToInt(time))*10);
-        return time1 + "." + time2;
+        string tenths = "" + Mathf.FloorToInt((time - Mathf.FloorToInt(time))*10);
+        return whole + "." + tenths;
     }
     string EpisNumb(int epis)
     {
